@@ -36,7 +36,10 @@ namespace UseLDimOnClient
                 reader = command.ExecuteReader();
                 while (reader.Read())
                 {
-                    LDim l = (LDim)reader["length"];
+                    // Under this type-system version the column comes as its bytes, which
+                    // LDim.Read restores; a cast to LDim would fail.
+                    LDim l = default(LDim);
+                    l.Read(new System.IO.BinaryReader(new System.IO.MemoryStream((byte[])reader["length"])));
                     Console.WriteLine("{0} {1}", reader["id"], l);
                 }
                 reader.Close();

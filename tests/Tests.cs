@@ -39,5 +39,10 @@ public class Tests
         program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
         Assert.Equal("column 1 is 128 in\nSystem.Byte[]\nSystem.Data.SqlTypes.SqlBinary\nvarbinary\n\n21\n29\n",
             output.ToString());
+
+        // ListingX reads the column under the SQL Server 2000 type system, where it comes as bytes.
+        output.GetStringBuilder().Clear();
+        program.GetMethod("ListingX", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        Assert.EndsWith("1 128 in\n128 in\n", output.ToString());
     }
 }
