@@ -25,15 +25,21 @@ namespace UseLDimOnClient
             command.CommandText = "SELECT id, length FROM dbo.Tiles";
 
             SqlDataReader reader = command.ExecuteReader();
-            while (reader.Read())
+            try
             {
-                // The indexer is keyed by name, so "Length" is matched against the column "length"
-                // in the select list.
-                Console.WriteLine( "column 1 is {0}", reader["Length"] );
+                while (reader.Read())
+                {
+                    // The indexer is keyed by name, so "Length" is matched against the column "length"
+                    // in the select list.
+                    Console.WriteLine( "column 1 is {0}", reader["Length"] );
+                }
             }
-            reader.Close();
-            command.Dispose();
-            connection.Dispose();
+            finally
+            {
+                reader.Close();
+                command.Dispose();
+                connection.Dispose();
+            }
         }
                 #endregion
     }

@@ -25,14 +25,20 @@ namespace UseLDimOnClient
             command.CommandText = "SELECT id, length FROM dbo.Tiles";
 
             SqlDataReader reader = command.ExecuteReader();
-            while (reader.Read())
+            try
             {
-                // Unboxes the column value into a typed LDim so its members can be used directly.
-                LDim l = (LDim)reader["length"];
+                while (reader.Read())
+                {
+                    // Unboxes the column value into a typed LDim so its members can be used directly.
+                    LDim l = (LDim)reader["length"];
+                }
             }
-            reader.Close();
-            command.Dispose();
-            connection.Dispose();
+            finally
+            {
+                reader.Close();
+                command.Dispose();
+                connection.Dispose();
+            }
         }
                 #endregion
 

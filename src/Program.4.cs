@@ -21,19 +21,25 @@ namespace UseLDimOnClient
             command.CommandText = "SELECT id, length FROM dbo.Tiles";
 
             SqlDataReader reader = command.ExecuteReader();
-            while (reader.Read())
+            try
             {
-                // Each cast produces its own LDim value, so setting Inches affects only this local
-                // copy.
-                LDim l = (LDim)reader[1];
-                l.Inches = 1000;
-                // Reading the same column again yields the server value, not the one just
-                // modified.
-                LDim l1 = (LDim)reader[1];
+                while (reader.Read())
+                {
+                    // Each cast produces its own LDim value, so setting Inches affects only this local
+                    // copy.
+                    LDim l = (LDim)reader[1];
+                    l.Inches = 1000;
+                    // Reading the same column again yields the server value, not the one just
+                    // modified.
+                    LDim l1 = (LDim)reader[1];
+                }
             }
-            reader.Close();
-            command.Dispose();
-            connection.Dispose();
+            finally
+            {
+                reader.Close();
+                command.Dispose();
+                connection.Dispose();
+            }
 
         }
                 #endregion

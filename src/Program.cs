@@ -30,19 +30,24 @@ namespace UseLDimOnClient
 
             connection.Open();
 
-            // The UDT column is populated from its string form, which the server parses.
-            command.CommandText = "INSERT INTO dbo.Tiles VALUES(1, '10 ft, 8 in')";
-            int numRowsAffected = command.ExecuteNonQuery();
+            try
+            {
+                // The UDT column is populated from its string form, which the server parses.
+                command.CommandText = "INSERT INTO dbo.Tiles VALUES(1, '10 ft, 8 in')";
+                int numRowsAffected = command.ExecuteNonQuery();
 
-            // Invokes the type's mutator method on the server, so the stored value changes without
-            // the client ever building an LDim.
-            command.CommandText = "UPDATE dbo.Tiles \r\n" +
-           "           SET Length.SetIn()\r\n" +
-           "           WHERE id = 1";
-            numRowsAffected = command.ExecuteNonQuery();
-
-            command.Dispose();
-            connection.Dispose();
+                // Invokes the type's mutator method on the server, so the stored value changes without
+                // the client ever building an LDim.
+                command.CommandText = "UPDATE dbo.Tiles \r\n" +
+               "           SET Length.SetIn()\r\n" +
+               "           WHERE id = 1";
+                numRowsAffected = command.ExecuteNonQuery();
+            }
+            finally
+            {
+                command.Dispose();
+                connection.Dispose();
+            }
         }
     }
 }
